@@ -8,10 +8,8 @@ using PELDEBEX.Client.Global;
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Library.BaseTreeList;
 
-using PELDEBEX.Client.Access;
 using PELDEBEX.Client.Access.Proxy;
 
-using PELDEBEX.Client.Framework.Contact.Action.EventArgs;
 using PELDEBEX.Client.Framework.Note.Action.EventArgs;
 
 namespace PELDEBEX.Client.Note.ListPanel

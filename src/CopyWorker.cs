@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using BRANOVO.DataOpr;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Framework.Note.Action.DragItems;
 using PELDEBEX.Client.Framework.Note.Action.EventArgs;
 using PELDEBEX.Library.BaseTreeList;
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Client.Global;
-using PELDEBEX.Client.Folder;
 using System.Windows.Forms;
 using PELDEBEX.Client.Framework;
 using PELDEBEX.ServerCluster.Note;

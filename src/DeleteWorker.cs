@@ -18,7 +18,6 @@ using PELDEBEX.Client.Framework.Note.Action.DragItems;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Access.Event;
 
-using PELDEBEX.Library.CommonLibrary.MsgBox;
 
 namespace PELDEBEX.Client.Note.ListPanel
 {

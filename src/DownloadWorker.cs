@@ -8,7 +8,6 @@ using PELDEBEX.Client.Framework;
 
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Library.BaseTreeList;
-using PELDEBEX.Library.CommonLibrary.MsgBox;
 
 using PELDEBEX.Client.Framework.Note.Editor.EventArgs;
 using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs;

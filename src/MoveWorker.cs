@@ -8,7 +8,6 @@ using PELDEBEX.Client.Language;
 using Base.ListPanel;
 
 using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs;
-using PELDEBEX.Client.Framework.Contact.Action.EventArgs;
 using PELDEBEX.Client.Access.Proxy;
 
 using PELDEBEX.Client.Framework.Note.Action.EventArgs;

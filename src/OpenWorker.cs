@@ -9,7 +9,6 @@ using PELDEBEX.Client.Language;
 using PELDEBEX.Client.Global;
 using PELDEBEX.Client.Framework;
 
-using PELDEBEX.Library.CommonLibrary.MsgBox;
 using PELDEBEX.Library.BaseWorker;
 using PELDEBEX.Library.BaseTreeList;
 

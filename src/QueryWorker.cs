@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRANOVO.DataOpr;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Framework.Note.Action.DragItems;
 using PELDEBEX.Client.Framework.Note.Action.EventArgs;
