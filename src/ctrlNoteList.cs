@@ -1197,7 +1197,7 @@ namespace PELDEBEX.Client.Note.ListPanel
             }
             try
             {
-                m_previewWorker.BeginRun(new List<NewNoteEventArgs> { item }, false, false);
+                m_previewWorker.BeginRun(new List<NewNoteEventArgs> { item }, true, false);
             }
             catch (Exception ex)
             {

@@ -91,21 +91,30 @@ namespace PELDEBEX.Tests
         }
 
         /// <summary>
-        /// Clicks the button of the next dialog that shows it, and keeps the dialog's text.
+        /// Answers the next dialogs, newest first, by clicking the buttons in turn; a step "=text"
+        /// types the text into the dialog's text box. Keeps each answered dialog's caption and message.
         /// </summary>
-        public static List<string> Answer(params string[] buttons)
+        public static List<string> Answer(params string[] steps)
         {
             List<string> texts = new List<string>();
-            Queue<string> pending = new Queue<string>(buttons);
+            Queue<string> pending = new Queue<string>(steps);
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += delegate
             {
                 if (pending.Count == 0) { timer.Dispose(); return; }
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
                 {
+                    if (pending.Peek().StartsWith("="))
+                    {
+                        TextBox box = Controls(form).OfType<TextBox>().FirstOrDefault();
+                        if (box == null) continue;
+                        box.Text = pending.Dequeue().Substring(1);
+                        break;
+                    }
                     Button button = Controls(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text.Replace("&", "") == pending.Peek());
                     if (button == null) continue;
-                    texts.Add(string.Join("|", Controls(form).Where(c => !(c is Button)).Select(c => c.Text)));
+                    FieldInfo message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    texts.Add(form.Text + "|" + (message == null ? "" : message.GetValue(form)));
                     pending.Dequeue();
                     button.PerformClick();
                     break;
@@ -189,6 +198,47 @@ namespace PELDEBEX.Tests
             Ui.Settle();
         }
 
+        public DataGridView Grid
+        {
+            get { return (DataGridView)typeof(DevExpress.XtraTreeList.TreeList).GetField("m_grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(List); }
+        }
+
+        public T Field<T>(string name)
+        {
+            return Ui.Field<T>(Module, name);
+        }
+
+        public NewNoteEventArgs Note(string subject)
+        {
+            return ((DataTable)List.DataSource).DefaultView.Cast<DataRowView>().Select(r => List.FindArgs((string)r["UID"])).First(a => a.Note.Subject == subject);
+        }
+
+        /// <summary>
+        /// Selects the rows of the subjects, the first focused, as a click and shift-clicks do.
+        /// </summary>
+        public void Select(params string[] subjects)
+        {
+            List<string> shown = Subjects();
+            Grid.CurrentCell = Grid.Rows[shown.IndexOf(subjects[0])].Cells["Subject"];
+            Grid.ClearSelection();
+            foreach (string subject in subjects)
+                Grid.Rows[shown.IndexOf(subject)].Selected = true;
+            Ui.Settle();
+        }
+
+        /// <summary>
+        /// Clicks the toolbar item, or with ifContext the context menu item, of that caption.
+        /// </summary>
+        public void Click(string caption, bool ifContext = false)
+        {
+            ToolStripItemCollection items = ifContext ? List.ContextMenuStrip.Items
+                : Ui.Controls((Control)Module).OfType<ToolStrip>().First(s => !(s is ToolStripDropDown)).Items;
+            if (ifContext) List.ContextMenuStrip.Show(List, 10, 10);
+            items.Cast<ToolStripItem>().First(i => i.Text.Replace("&", "") == caption).PerformClick();
+            if (ifContext) List.ContextMenuStrip.Close();
+            Ui.Settle();
+        }
+
         /// <summary>
         /// The subjects in the order the list shows them.
         /// </summary>
@@ -197,9 +247,26 @@ namespace PELDEBEX.Tests
             return ((DataTable)List.DataSource).DefaultView.Cast<DataRowView>().Select(r => (string)r["Subject"]).ToList();
         }
 
+        /// <summary>
+        /// Gives the note on the server another text.
+        /// </summary>
+        public void SetText(Guid noteId, string text)
+        {
+            List<PELDEBEX.ServerCluster.Note.Note> notes = (List<PELDEBEX.ServerCluster.Note.Note>)typeof(PELDEBEX.ServerCluster.MemoryServer)
+                .GetField("Notes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
+            typeof(PELDEBEX.ServerCluster.Note.Note).GetField("Text", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(notes.Find(n => n.Id == noteId), text);
+        }
+
+        public object Cell(string subject, string column)
+        {
+            return ((DataTable)List.DataSource).Rows.Find(Note(subject).UID)[column];
+        }
+
         public void Dispose()
         {
-            Form.Dispose();
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                form.Dispose();
         }
     }
 }
