@@ -573,8 +573,8 @@ namespace PELDEBEX.Client.Note.ListPanel
                 m_mnuPreview.Down = false;
         }
         /// <summary>
-        /// Subscriptions made here are undone only in part by DisposeModule. The ItemSync handler
-        /// and the date browser events stay registered.
+        /// Subscriptions made here are undone only in part by DisposeModule. The date browser
+        /// events stay registered.
         /// </summary>
         public override void RegisterHandlers()
         {
@@ -1669,8 +1669,8 @@ namespace PELDEBEX.Client.Note.ListPanel
         #endregion
 
         /// <summary>
-        /// Removes the note and item-updated subscriptions from the default module. ItemSync and
-        /// the date browser events are not removed here.
+        /// Removes the note, item-updated and ItemSync subscriptions from the default module. The
+        /// date browser events are not removed here.
         /// </summary>
         protected override void DisposeModule()
         {
@@ -1678,6 +1678,7 @@ namespace PELDEBEX.Client.Note.ListPanel
             ModuleInfoCollection.DefaultModule.RemoveSupportedEvent("Note.Action.EventKeys.NewNote", OnNewNoteItem);
             ModuleInfoCollection.DefaultModule.RemoveSupportedEvent("Note.Action.EventKeys.UpdateNote", OnUpdateNoteItem);
             ModuleInfoCollection.DefaultModule.RemoveSupportedEvent("Default.EventKeys.ItemUpdated", OnItemUpdated);
+            ModuleInfoCollection.DefaultModule.RemoveSupportedEvent("Synchronization.EventKeys.ItemSync", OnItemSync);
         }
 
         /// <summary>

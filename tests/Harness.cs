@@ -29,6 +29,7 @@ namespace PELDEBEX.Tests
     public static class Ui
     {
         private static readonly Control s_invoker = Start();
+        private static System.Windows.Forms.Timer s_answer;
 
         private static Control Start()
         {
@@ -98,7 +99,8 @@ namespace PELDEBEX.Tests
         {
             List<string> texts = new List<string>();
             Queue<string> pending = new Queue<string>(steps);
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+            if (s_answer != null) s_answer.Dispose();
+            System.Windows.Forms.Timer timer = s_answer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += delegate
             {
                 if (pending.Count == 0) { timer.Dispose(); return; }
@@ -256,6 +258,18 @@ namespace PELDEBEX.Tests
                 .GetField("Notes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
             typeof(PELDEBEX.ServerCluster.Note.Note).GetField("Text", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(notes.Find(n => n.Id == noteId), text);
+        }
+
+        public static void Raise(string key, EventArgs e)
+        {
+            ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(key, null, e);
+        }
+
+        public static Session Loaded(string user = "alice")
+        {
+            Session session = new Session(user);
+            session.Load(Args(EntityType.Company, Acme, EntityType.Folder, Folder));
+            return session;
         }
 
         public object Cell(string subject, string column)

@@ -19,13 +19,6 @@ namespace PELDEBEX.Tests
     /// </summary>
     public class OpenPreviewTests
     {
-        private static Session Loaded(string user = "alice")
-        {
-            Session session = new Session(user);
-            session.Load(Session.Args(EntityType.Company, Session.Acme, EntityType.Folder, Session.Folder));
-            return session;
-        }
-
         private static TextBox Editor(string subject)
         {
             Ui.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == subject));
@@ -42,7 +35,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     session.Select("Plan", "Call");
                     session.Click("View");
@@ -61,7 +54,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     session.Server.DeleteItem(ItemType.Note, Session.Draft);
                     session.Select("Draft");
@@ -77,7 +70,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     session.Select("Plan");
                     session.Click("Preview");
@@ -108,7 +101,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     session.SetText(Session.Plan, string.Concat(Enumerable.Repeat(new string('x', 99) + "\n", 512)));
                     session.Select("Draft");
@@ -132,7 +125,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     session.Server.DeleteItem(ItemType.Note, Session.Brief);
                     session.Select("Plan");
@@ -157,7 +150,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     NewNoteEventArgs draft = session.Note("Draft"), plan = session.Note("Plan"), call = session.Note("Call");
                     NewNoteEventArgs update = new NewNoteEventArgs { Note = draft.Note, BinaryFilePath = "draft.txt" };
@@ -185,7 +178,7 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = Loaded())
+                using (Session session = Session.Loaded())
                 {
                     session.Select("Plan");
                     session.Click("Preview");
