@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DevExpress.XtraBars;
+using PELDEBEX.Client.Access.Event;
 using PELDEBEX.Client.Config;
 using PELDEBEX.Client.Framework;
 using PELDEBEX.Client.Framework.DateBrowser.EventArgs;
@@ -121,7 +122,7 @@ namespace PELDEBEX.Tests
         }
 
         [Fact]
-        public void PickingADateRange_SetsTheCaption_SavesIt_ReloadsAndClosesThePopup()
+        public void PickingADateRange_SetsTheCaption_SavesIt_Reloads_AndTheDayChangeReloadsWhenReady()
         {
             Ui.Run(() =>
             {
@@ -135,6 +136,17 @@ namespace PELDEBEX.Tests
                     Assert.Equal("Today", session.Field<BarButtonItem>("m_mnuDateBrowser").Caption);
                     Assert.Contains("<Range>Today</Range>", System.IO.File.ReadAllText(ItemList.ConfigFile));
                     Assert.Empty(session.Subjects());
+
+                    ItemList.Note.DateValue = new DateBrowserValue();
+                    typeof(ctrlNoteList).GetField("m_curTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .SetValue(session.Module, DateTime.Now.AddDays(-1));
+                    ClientEvent.InstanceOf().IfConnected = ConnectionStatus.DISCONNECTED;
+                    System.Threading.Thread.Sleep(1100);
+                    Ui.Settle();
+                    Assert.Empty(session.Subjects());
+                    ClientEvent.InstanceOf().IfConnected = ConnectionStatus.READY;
+                    Ui.WaitFor(() => session.Subjects().Count == 4);
+                    Assert.Equal("All", session.Field<BarButtonItem>("m_mnuDateBrowser").Caption);
                 }
             });
         }
