@@ -157,6 +157,15 @@ namespace PELDEBEX.Library.BaseTreeList
             MoveFirst();
         }
 
+        /// <summary>
+        /// A new list reports its selection, empty, so that its host can set up for it.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            OnSelectionChanged(EventArgs.Empty);
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
