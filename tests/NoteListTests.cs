@@ -20,23 +20,19 @@ namespace PELDEBEX.Tests
     /// </summary>
     public class NoteListTests
     {
-        private static readonly Func<Session, Client.Framework.Main.BusinessPanel.EventArgs.MultiEntityArgs> AcmeArgs =
-            s => Session.Args(EntityType.Company, Session.Acme, EntityType.Folder, Session.Folder);
-
         [Fact]
         public void Load_ListsNotesNewestFirst_AndTheSameEntityAgainDoesNotReload()
         {
             Ui.Run(() =>
             {
-                using (Session session = new Session())
+                using (Session session = Session.Loaded())
                 {
-                    session.Load(AcmeArgs(session));
                     Assert.Equal(new[] { "Brief", "Call", "Draft", "Plan" }, session.Subjects());
                     Assert.Equal(new[] { "Subject", "Checked Out", "Creation Date", "Modified Date", "Created By" },
                         session.List.Columns.Values.Where(c => c.Visible && c.Caption.Trim() != "").Select(c => c.Caption));
 
                     session.Server.ItemRelationDB.Remove(new EntityBase(EntityType.Company, Session.Acme), ItemType.Note, Session.Plan);
-                    session.Load(AcmeArgs(session));
+                    session.Load(Session.Args(EntityType.Company, Session.Acme, EntityType.Folder, Session.Folder));
                     Assert.Contains("Plan", session.Subjects());
                 }
             });
@@ -108,9 +104,8 @@ namespace PELDEBEX.Tests
             Ui.Run(() =>
             {
                 foreach (string user in new[] { "alice", "bob" })
-                    using (Session session = new Session(user))
+                    using (Session session = Session.Loaded(user))
                     {
-                        session.Load(AcmeArgs(session));
                         session.Select("Brief", "Call");
                         Assert.True(session.Field<BarButtonItem>("m_mnuOpen").Enabled);
                         Assert.False(session.Field<BarButtonItem>("m_mnuComment").Enabled);
@@ -126,9 +121,8 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = new Session())
+                using (Session session = Session.Loaded())
                 {
-                    session.Load(AcmeArgs(session));
                     System.Windows.Forms.ListBox ranges = Ui.Controls(session.Field<PopupControlContainer>("m_ppuDateBrowser"))
                         .OfType<System.Windows.Forms.ListBox>().Single();
                     ranges.SelectedIndex = (int)DateRange.Today;
@@ -156,9 +150,8 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
-                using (Session session = new Session())
+                using (Session session = Session.Loaded())
                 {
-                    session.Load(AcmeArgs(session));
                     try
                     {
                         LanguageService.SetLanguage("zh-CN");
