@@ -113,7 +113,7 @@ namespace PELDEBEX.Tests
                     Assert.NotEqual(Guid.Empty, commentId);
                     Assert.Equal(commentId, session.Server.NoteDB.Update(session.Note("Draft").Note, new ItemNew { Comment = "Call back" }).CommentId);
 
-                    ShowComment(session, "=ignored", "Cancel");
+                    Assert.Equal("Comments|Call back", ShowComment(session, "=ignored", "Cancel")[0]);
                     Assert.Equal(commentId, session.Note("Draft").CommentId);
                     ShowComment(session, "=", "OK");
                     Assert.Equal(Guid.Empty, session.Note("Draft").CommentId);

@@ -93,7 +93,8 @@ namespace PELDEBEX.Tests
 
         /// <summary>
         /// Answers the next dialogs, newest first, by clicking the buttons in turn; a step "=text"
-        /// types the text into the dialog's text box. Keeps each answered dialog's caption and message.
+        /// types the text into the dialog's text box. Keeps each answered dialog's caption and message
+        /// (for a typed step, the text the box held).
         /// </summary>
         public static List<string> Answer(params string[] steps)
         {
@@ -110,6 +111,7 @@ namespace PELDEBEX.Tests
                     {
                         TextBox box = Controls(form).OfType<TextBox>().FirstOrDefault();
                         if (box == null) continue;
+                        texts.Add(form.Text + "|" + box.Text);
                         box.Text = pending.Dequeue().Substring(1);
                         break;
                     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using PELDEBEX.Client.Config;
@@ -31,18 +32,22 @@ namespace PELDEBEX.Tests
         }
 
         [Fact]
-        public void View_ChecksOutAndOpensEachNote_ReadOnlyWhenAnotherUserHoldsIt()
+        public void Enter_ChecksOutAndOpensEachNote_ReadOnlyWhenAnotherUserHoldsIt()
         {
             Ui.Run(() =>
             {
                 using (Session session = Session.Loaded())
                 {
-                    session.Select("Plan", "Call");
-                    session.Click("View");
+                    session.Select("Call", "Plan");
+                    // Enter as the keyboard sends it, through the message loop: WM_KEYDOWN to the grid.
+                    MethodInfo post = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.Static | BindingFlags.NonPublic)
+                        .First(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+                    post.Invoke(null, new object[] { session.Grid.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x100), (IntPtr)Keys.Enter, IntPtr.Zero });
                     Assert.Equal("Plan text", Editor("Plan").Text);
                     Assert.False(Editor("Plan").ReadOnly);
                     Assert.Equal("Call text", Editor("Call").Text);
                     Assert.True(Editor("Call").ReadOnly);
+                    Assert.Equal(new[] { "Call", "Plan" }, session.List.SelectionArgs.Select(a => a.Note.Subject));
                     Assert.Equal("alice", session.Cell("Plan", "CheckedOut"));
                     Assert.Equal(Session.Alice, session.Server.NoteDB.CheckOut(Session.Plan));
                 }

@@ -109,6 +109,7 @@ namespace PELDEBEX.Client.Framework.Note.Action.EventArgs
         public string ParentID { get { return string.Empty; } }
         public int ImageIndex { get { return ControlIconList.Note; } }
         public Guid CommentId { get { return Note.CommentId; } set { Note.CommentId = value; } }
+        public override string Comment { get { return Note.Comment; } }
     }
 
     /// <summary>

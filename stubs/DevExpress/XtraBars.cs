@@ -66,9 +66,16 @@ namespace DevExpress.XtraBars
         {
             foreach (LinkPersistInfo link in links)
             {
+                ToolStripItem item = link.Item.CreateLink(inMenu);
                 if (link.BeginGroup && items.Count > 0)
-                    items.Add(new ToolStripSeparator());
-                items.Add(link.Item.CreateLink(inMenu));
+                {
+                    // The separator is shown and hidden with the item it begins.
+                    ToolStripSeparator separator = new ToolStripSeparator();
+                    separator.Available = item.Available;
+                    item.VisibleChanged += delegate { separator.Available = item.Available; };
+                    items.Add(separator);
+                }
+                items.Add(item);
             }
         }
     }

@@ -136,7 +136,7 @@ namespace DevExpress.XtraTreeList
         }
 
         public string FieldName { get { return m_column.DataPropertyName; } }
-        public string Caption { get { return m_column.HeaderText; } set { m_column.HeaderText = value; } }
+        public string Caption { get { return m_column.HeaderText; } set { m_column.HeaderText = value; m_treeList.Invalidate(true); } }
         public int Width { get { return m_column.Width; } set { m_column.Width = value; } }
         public bool Visible { get { return m_column.Visible; } set { m_column.Visible = value; } }
         public FormatInfo Format { get; private set; }
@@ -227,7 +227,23 @@ namespace DevExpress.XtraTreeList
     public class TreeList : Control, ISupportInitialize
     {
         private static readonly Image s_blank = new Bitmap(1, 1);
-        private readonly DataGridView m_grid = new DataGridView();
+        private readonly DataGridView m_grid = new Grid();
+
+        /// <summary>
+        /// Leaves Enter to the list's KeyDown, so it does not move the current row.
+        /// </summary>
+        private class Grid : DataGridView
+        {
+            protected override bool ProcessDialogKey(Keys keyData)
+            {
+                return keyData != Keys.Enter && base.ProcessDialogKey(keyData);
+            }
+
+            protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+            {
+                return e.KeyCode != Keys.Enter && base.ProcessDataGridViewKey(e);
+            }
+        }
 
         public TreeList()
         {

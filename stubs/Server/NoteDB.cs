@@ -13,7 +13,6 @@ namespace PELDEBEX.ServerCluster.Note
     public class Note
     {
         internal string Text;
-        internal string Comment;
 
         public Guid Id { get; internal set; }
         public string Subject { get; internal set; }
@@ -22,6 +21,7 @@ namespace PELDEBEX.ServerCluster.Note
         public DateTime ModifiedOn { get; internal set; }
         public Guid CheckoutUserId { get; set; }
         public Guid CommentId { get; set; }
+        public string Comment { get; internal set; }
 
         internal Note Clone()
         {

@@ -17,6 +17,10 @@ namespace PELDEBEX.Library.BaseTreeList
         public abstract string UID { get; }
         public abstract Guid ItemId { get; }
         /// <summary>
+        /// The item's current comment, or null.
+        /// </summary>
+        public abstract string Comment { get; }
+        /// <summary>
         /// The item's downloaded file, if any.
         /// </summary>
         public string BinaryFilePath { get; set; }

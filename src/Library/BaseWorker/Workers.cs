@@ -137,7 +137,7 @@ namespace PELDEBEX.Library.BaseWorker
         protected override IList<T> _Run(IList<T> items)
         {
             if (items.Count != 1) return items;
-            string comment = OnUI(() => frmComment.Ask(m_owner));
+            string comment = OnUI(() => frmComment.Ask(m_owner, items[0].Comment));
             if (comment == null) return items;
             T updated = Update(items[0], new ItemNew { Comment = comment });
             RaiseItemUpdated(ItemUpdatedType.COMMENT, updated);

@@ -49,7 +49,7 @@ namespace PELDEBEX.Library.FormLibrary.Dialog
     }
 
     /// <summary>
-    /// Asks for a comment.
+    /// Asks for a comment, showing the current one.
     /// </summary>
     public class frmComment : Form
     {
@@ -57,7 +57,7 @@ namespace PELDEBEX.Library.FormLibrary.Dialog
 
         public frmComment()
         {
-            Text = LanguageService.GetString("Common.Menu.Comment");
+            Text = LanguageService.GetString("Common.Menu.Comment").Replace("&", "");
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new Size(360, 170);
@@ -75,10 +75,13 @@ namespace PELDEBEX.Library.FormLibrary.Dialog
         /// <summary>
         /// The comment entered, or null when the user cancels.
         /// </summary>
-        public static string Ask(IWin32Window owner)
+        public static string Ask(IWin32Window owner, string comment)
         {
             using (frmComment dialog = new frmComment())
+            {
+                dialog.m_txtComment.Text = comment;
                 return dialog.ShowDialog(owner) == DialogResult.OK ? dialog.m_txtComment.Text : null;
+            }
         }
     }
 }
