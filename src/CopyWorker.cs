@@ -83,7 +83,7 @@ namespace PELDEBEX.Client.Note.ListPanel
         /// </summary>
         protected override void CancelDownload()
         {
-            m_itemDB.CancelFileUpload();
+            m_itemDB.CancelFileDownload();
         }
 
         /// <summary>

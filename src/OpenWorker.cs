@@ -89,7 +89,7 @@ namespace PELDEBEX.Client.Note.ListPanel
 
         protected override void CancelDownload()
         {
-            m_itemDB.CancelFileUpload();
+            m_itemDB.CancelFileDownload();
         }
 
         /// <summary>

@@ -412,7 +412,7 @@ namespace PELDEBEX.Client.Note.ListPanel
             // 
             this.m_mnuPreview.ButtonStyle = DevExpress.XtraBars.BarButtonStyle.Check;
             this.m_mnuPreview.Caption = "&Preview";
-            this.m_mnuPreview.Id = 9;
+            this.m_mnuPreview.Id = 2;
             this.m_mnuPreview.Name = "m_mnuPreview";
             // 
             // ctrlNoteList
@@ -459,10 +459,10 @@ namespace PELDEBEX.Client.Note.ListPanel
         private NewNoteEventArgs m_previewArgs;
         private DownloadWorker m_previewWorker;
         /// <summary>
-        /// Day of the last refresh. The date timer compares the current day against it to detect
-        /// midnight. It starts as UTC but is later replaced with local time from the timer.
+        /// Day of the last refresh, in local time. The date timer compares the current day against
+        /// it to detect midnight.
         /// </summary>
-        private DateTime m_curTime = DateTime.UtcNow;
+        private DateTime m_curTime = DateTime.Now;
         private bool m_isLoaded = false;
         /// <summary>
         /// Guards m_mnuPreview_DownChanged against re-entry, because setting Down from inside the
@@ -1177,27 +1177,29 @@ namespace PELDEBEX.Client.Note.ListPanel
         {
             NewNoteEventArgs item = m_lvwList.FocusedArgs;
             m_previewArgs = item;
+            // Read once: completion clears the field on the worker thread.
+            DownloadWorker worker = m_previewWorker;
 
             if (item == null || Disk.IsValidFile(item.BinaryFilePath))
             {
-                if (m_previewWorker != null && m_previewWorker.InProgress) // cancel if have to
-                    m_previewWorker.Cancel();
+                if (worker != null && worker.InProgress) // cancel if have to
+                    worker.Cancel();
                 _Preview(item);
                 return;
             }
 
             // The worker is cleared on completion, so a new one is created for each download. A
             // focus change while a download runs reuses that busy worker.
-            if (m_previewWorker == null)
+            if (worker == null)
             {
-                m_previewWorker = new DownloadWorker(m_lvwList);
-                m_previewWorker.WorkerCompleted += new AsyncWorker<IList<NewNoteEventArgs>, IList<NewNoteEventArgs>>.WorkerCompletedDelegate(m_previewWorker_WorkerCompleted);
-                m_previewWorker.WorkerException += new AsyncWorker<IList<NewNoteEventArgs>, IList<NewNoteEventArgs>>.WorkerExceptionDelegate(m_previewWorker_WorkerException);
-                m_previewWorker.WorkerProgress += new AsyncWorker<IList<NewNoteEventArgs>, IList<NewNoteEventArgs>>.WorkerProgressDelegate(m_previewWorker_WorkerProgress);
+                m_previewWorker = worker = new DownloadWorker(m_lvwList);
+                worker.WorkerCompleted += new AsyncWorker<IList<NewNoteEventArgs>, IList<NewNoteEventArgs>>.WorkerCompletedDelegate(m_previewWorker_WorkerCompleted);
+                worker.WorkerException += new AsyncWorker<IList<NewNoteEventArgs>, IList<NewNoteEventArgs>>.WorkerExceptionDelegate(m_previewWorker_WorkerException);
+                worker.WorkerProgress += new AsyncWorker<IList<NewNoteEventArgs>, IList<NewNoteEventArgs>>.WorkerProgressDelegate(m_previewWorker_WorkerProgress);
             }
             try
             {
-                m_previewWorker.BeginRun(new List<NewNoteEventArgs> { item }, true, false);
+                worker.BeginRun(new List<NewNoteEventArgs> { item }, true, false);
             }
             catch (Exception ex)
             {
@@ -1211,9 +1213,11 @@ namespace PELDEBEX.Client.Note.ListPanel
         {
             // Loading progress is shown only for downloads of at least 51200 bytes (50 KiB).
             // Smaller files finish too quickly to be worth it.
-            if (total < 51200L) return;
+            // Read once: focus moving to no node clears it on the UI thread and cancels the download.
+            NewNoteEventArgs args = m_previewArgs;
+            if (total < 51200L || args == null) return;
             Framework.Actions.PerformAction("Note.Viewer.Modules.ctrlNoteViewer", "NoteListPreview", "Note.Viewer.SupportedKeys.Loading",
-                this, new LoadingNoteEventArgs(m_previewArgs.Note.Subject, m_previewArgs.Note.CreatedOn, total, current));
+                this, new LoadingNoteEventArgs(args.Note.Subject, args.Note.CreatedOn, total, current));
         }
 
         void m_previewWorker_WorkerException(object sender, Exception ex)

@@ -152,6 +152,8 @@ namespace PELDEBEX.Tests
         {
             Ui.Run(() =>
             {
+                // A list closed before the sync no longer handles it.
+                Session.Loaded().Dispose();
                 using (Session session = new Session())
                 {
                     session.Load(Session.Args(EntityType.Contact, Session.Tom, EntityType.Company, Session.Acme, EntityRelationType.Client));

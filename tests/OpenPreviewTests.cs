@@ -71,6 +71,30 @@ namespace PELDEBEX.Tests
         }
 
         [Fact]
+        public void View_CancelStopsTheRunningDownload()
+        {
+            Ui.Run(() =>
+            {
+                using (Session session = Session.Loaded())
+                {
+                    session.SetText(Session.Plan, new string('x', 819200));
+                    int chunks = 0;
+                    session.Server.NoteDB.OnProgress += delegate
+                    {
+                        // At the first chunk the user clicks Cancel in the progress dialog.
+                        if (chunks++ > 0) return;
+                        Form dialog = Application.OpenForms.Cast<Form>().Last();
+                        dialog.Invoke(new MethodInvoker(() => Ui.Controls(dialog).OfType<Button>().Single().PerformClick()));
+                    };
+                    session.Select("Plan");
+                    session.Click("View");
+                    Assert.Equal(1, chunks);
+                    Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "Plan");
+                }
+            });
+        }
+
+        [Fact]
         public void Preview_ShowsTheFocusedNote_FollowsTheFocus_AndIsSaved()
         {
             Ui.Run(() =>

@@ -44,7 +44,7 @@ namespace PELDEBEX.ServerCluster.Note
         NoteLong Read(Guid noteId, bool ifFile);
         Guid CheckOut(Guid noteId);
         Note Update(Note note, ItemNew itemNew);
-        void CancelFileUpload();
+        void CancelFileDownload();
     }
 
     internal class NoteDB : INoteDB
@@ -81,7 +81,7 @@ namespace PELDEBEX.ServerCluster.Note
 
         /// <summary>
         /// With ifFile, writes the note's text to a temporary file in chunks, raising OnProgress after
-        /// each; CancelFileUpload stops the writing.
+        /// each; CancelFileDownload stops the writing.
         /// </summary>
         public NoteLong Read(Guid noteId, bool ifFile)
         {
@@ -142,7 +142,7 @@ namespace PELDEBEX.ServerCluster.Note
             }
         }
 
-        public void CancelFileUpload()
+        public void CancelFileDownload()
         {
             m_cancel = true;
         }
