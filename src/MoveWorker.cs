@@ -54,14 +54,12 @@ namespace PELDEBEX.Client.Note.ListPanel
         /// </summary>
         protected override string GetConfitmMoveString(NewNoteEventArgs args)
         {
-            string strConfirm = string.Format(
+            return string.Format(
                 LanguageService.GetString("Dialog.Note.4"),
                 args.Note.Subject,
                 Entity.GetCurrentEntityName(m_associateArgs.MoveToEntity.EntityType, true, false),
                 m_associateArgs.MoveToEntity.Name
                 );
-
-            return strConfirm;
         }
 
         /// <summary>

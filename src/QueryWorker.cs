@@ -65,9 +65,8 @@ namespace PELDEBEX.Client.Note.ListPanel
                 // Keyed by note id so a note that is returned both for the company and for one of
                 // its contacts is added to the list only once; the first copy seen is kept.
                 Dictionary<Guid, ServerCluster.Note.Note> dic = new Dictionary<Guid, ServerCluster.Note.Note>();
-                foreach (var temp in notes)
+                foreach (ServerCluster.Note.Note note in notes)
                 {
-                    ServerCluster.Note.Note note = temp;
                     if (!dic.ContainsKey(note.Id))
                     {
                         dic.Add(note.Id, note);
@@ -77,9 +76,8 @@ namespace PELDEBEX.Client.Note.ListPanel
                 // Contact notes are merged after the company's own notes, so they come later in
                 // the list than the company's notes.
                 ServerCluster.Note.Note[] arrcontacts = this.GetContactsItems(param.Entity, param.Start, param.End);
-                foreach (var temp in arrcontacts)
+                foreach (ServerCluster.Note.Note note in arrcontacts)
                 {
-                    ServerCluster.Note.Note note = temp;
                     // A failure on one contact note is ignored so that the rest of the contacts'
                     // notes still load.
                     try
@@ -151,9 +149,7 @@ namespace PELDEBEX.Client.Note.ListPanel
         {
             // The query parameters are not used here; each item is built only from the note and
             // the logged-in user.
-            NewNoteEventArgs args = new NewNoteEventArgs(item, Global.Global.LoginUserId, true);
-
-            return args;
+            return new NewNoteEventArgs(item, Global.Global.LoginUserId, true);
         }
     }
 }
