@@ -603,34 +603,34 @@ namespace PELDEBEX.Client.Note.ListPanel
         /// value is always true. Dates are stored in local time, while the "g" column format shows
         /// them in short date and time.
         /// </summary>
-        public bool GetDataRow(NewNoteEventArgs log, DataRow row)
+        public bool GetDataRow(NewNoteEventArgs args, DataRow row)
         {
             int iconIndex;
 
-            row["UID"] = log.UID;
-            row["ParentID"] = log.ParentID;
-            row["ImageIndex"] = log.ImageIndex;
+            row["UID"] = args.UID;
+            row["ParentID"] = args.ParentID;
+            row["ImageIndex"] = args.ImageIndex;
             
             // A note with a non-empty CommentId gets the commented-note icon in the "Note" column.
-            iconIndex = (log.CommentId != Guid.Empty) ? ControlIconList.NoteComment : ControlIconList.Note;
+            iconIndex = (args.CommentId != Guid.Empty) ? ControlIconList.NoteComment : ControlIconList.Note;
             row["Note"] = ControlIconList.ImageList.Images[iconIndex];
-            row["Subject"] = log.Note.Subject;
+            row["Subject"] = args.Note.Subject;
             //CreatedBy
-            if (log.Note.OwnerId == Guid.Empty) row["CreatedBy"] = "";
+            if (args.Note.OwnerId == Guid.Empty) row["CreatedBy"] = "";
             else
             {
-                UserItem user = UserDB.UserFromUserId(log.Note.OwnerId);
+                UserItem user = UserDB.UserFromUserId(args.Note.OwnerId);
                 row["CreatedBy"] = (user == null) ? "Unknown" : user.ToString();
             }
-            row["ModifiedOn"] = log.Note.ModifiedOn.ToLocalTime();
-            row["CreatedOn"] = log.Note.CreatedOn.ToLocalTime();
+            row["ModifiedOn"] = args.Note.ModifiedOn.ToLocalTime();
+            row["CreatedOn"] = args.Note.CreatedOn.ToLocalTime();
             //CheckedOut
-            if (log.Note.CheckoutUserId != Guid.Empty)
+            if (args.Note.CheckoutUserId != Guid.Empty)
             {
                 // A tick means the note is checked out by the logged-in user, and a blue tick
                 // means someone else has it. A note that is not checked out gets DBNull so the
                 // picture cell stays empty.
-                if (log.Note.CheckoutUserId == Global.Global.LoginUserId)
+                if (args.Note.CheckoutUserId == Global.Global.LoginUserId)
                     row["StatusIcon"] = ShellIconList.InstanceOf().ImageList.Images[ShellIconList.Tick];
                 else
                     row["StatusIcon"] = ShellIconList.InstanceOf().ImageList.Images[ShellIconList.TickBlue];
@@ -638,10 +638,10 @@ namespace PELDEBEX.Client.Note.ListPanel
             else
                 row["StatusIcon"] = DBNull.Value;
             //Assigned To
-            if (log.Note.CheckoutUserId == Guid.Empty) row["CheckedOut"] = "";
+            if (args.Note.CheckoutUserId == Guid.Empty) row["CheckedOut"] = "";
             else
             {
-                UserItem user = UserDB.UserFromUserId(log.Note.CheckoutUserId);
+                UserItem user = UserDB.UserFromUserId(args.Note.CheckoutUserId);
                 row["CheckedOut"] = (user == null) ? "Unknown" : user.ToString();
             }
             return true;
@@ -953,7 +953,7 @@ namespace PELDEBEX.Client.Note.ListPanel
             bool needRefresh = false;
             for (int i = 0; i < args.Args.Count; ++i)
             {
-                NewNoteEventArgs arg = (NewNoteEventArgs)args.Args[i];
+                NewNoteEventArgs arg = args.Args[i];
                 NewNoteEventArgs item = m_lvwList.FindArgs(arg.UID);
                 // An item not in the list may belong here anyway, for example one created
                 // elsewhere. If it is related to the current entity, a single reload is done after
@@ -1083,9 +1083,9 @@ namespace PELDEBEX.Client.Note.ListPanel
         private void Cut()
         {
             IList<NewNoteEventArgs> args = m_lvwList.SelectionArgs;
-            EntityBase pi = m_lastRequest.Entities[0].Entity;
+            EntityBase fromEntity = m_lastRequest.Entities[0].Entity;
 
-            CutWorker worker = new CutWorker(m_lvwList, pi);
+            CutWorker worker = new CutWorker(m_lvwList, fromEntity);
             try
             {
                 worker.Run(args, true, true, Global.Global.FrmMain);
@@ -1103,8 +1103,8 @@ namespace PELDEBEX.Client.Note.ListPanel
         {
             IList<NewNoteEventArgs> args = m_lvwList.SelectionArgs;
 
-            EntityBase pi = m_lastRequest.Entities[0].Entity;
-            CopyWorker worker = new CopyWorker(m_lvwList, pi);
+            EntityBase fromEntity = m_lastRequest.Entities[0].Entity;
+            CopyWorker worker = new CopyWorker(m_lvwList, fromEntity);
             try
             {
                 worker.Run(args, true, true, Global.Global.FrmMain);
