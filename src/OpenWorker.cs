@@ -36,11 +36,11 @@ namespace PELDEBEX.Client.Note.ListPanel
             m_itemType = ItemType.GeneralNote;
         }
 
-          /// <summary>
-          /// Runs before the download: each note is checked out and its checkout holder is
-          /// published through UpdateNote, so the list shows who holds it before the file arrives.
-          /// </summary>
-          protected override IList<NewNoteEventArgs> _Run(IList<NewNoteEventArgs> downloadArgs)
+        /// <summary>
+        /// Runs before the download: each note is checked out and its checkout holder is
+        /// published through UpdateNote, so the list shows who holds it before the file arrives.
+        /// </summary>
+        protected override IList<NewNoteEventArgs> _Run(IList<NewNoteEventArgs> downloadArgs)
         {
             foreach (NewNoteEventArgs param in downloadArgs)
             {
